@@ -10,7 +10,6 @@ using System.Diagnostics;
 using Android.Views;
 using Android.App;
 using Android.Database;
-using PhotoTransfer.Facebook;
 
 namespace PhotoTransfer
 {

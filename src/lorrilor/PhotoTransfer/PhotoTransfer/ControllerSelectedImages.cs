@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using CommonTools;
+
+namespace PhotoTransfer
+{
+	/// <summary>
+	/// Keeps the images the user selected, whatever their source, with the album each belongs to.
+	/// An image is known by its local id, its Facebook id, or (Instagram) its full-size url, as StatedImage.Selected reads it.
+	/// </summary>
+	public class ControllerSelectedImages
+	{
+		private const string c_moduleName = "ControllerSelectedImages";
+		private int m_dbgCount = 0;
+
+		private static ControllerSelectedImages m_instance = null;
+
+		private class SelectedImage
+		{
+			public string Key;
+			public string Source;
+			public string AlbumId;
+		}
+
+		// selected images, in selection order
+		private List<SelectedImage> m_selectedImages = new List<SelectedImage> ();
+		private object m_lock = new object ();
+
+		public bool InSocialNetworkMode { get; set; }
+
+		public static ControllerSelectedImages Instance
+		{
+			get
+			{
+				if (m_instance == null)
+				{
+					m_instance = new ControllerSelectedImages ();
+				}
+				return m_instance;
+			}
+		}
+
+		public static void Dispose ()
+		{
+			m_instance = null;
+		}
+
+		private static string GetKey (StatedImage image)
+		{
+			if (image.ImageLocalId != -1)
+			{
+				return image.ImageLocalId.ToString ();
+			}
+			if (image.ImageFacebookId != null)
+			{
+				return image.ImageFacebookId;
+			}
+			return image.FullSizeImageSource;
+		}
+
+		public void SelectImage (StatedImage image, string albumId)
+		{
+			Add (GetKey (image), image.FullSizeImageSource, albumId);
+		}
+
+		public void UnselectImage (StatedImage image)
+		{
+			string key = GetKey (image);
+			lock (m_lock)
+			{
+				m_selectedImages.RemoveAll (selected => selected.Key == key);
+			}
+		}
+
+		public bool Contains (int imageLocalId)
+		{
+			return Contains (imageLocalId.ToString ());
+		}
+
+		public bool Contains (string key)
+		{
+			lock (m_lock)
+			{
+				return m_selectedImages.Any (selected => selected.Key == key);
+			}
+		}
+
+		public void Add (string key, string source, string albumId)
+		{
+			lock (m_lock)
+			{
+				if (key != null && !m_selectedImages.Any (selected => selected.Key == key))
+				{
+					m_selectedImages.Add (new SelectedImage { Key = key, Source = source, AlbumId = albumId });
+				}
+			}
+			DebugTrace.Instance.Write (c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "Selected " + source + " in album " + albumId + "\r\n");
+		}
+
+		/// <summary>
+		/// Number of selected images in an album ("" = in all albums).
+		/// </summary>
+		public int GetSelectedImagesCount (string albumId)
+		{
+			lock (m_lock)
+			{
+				return m_selectedImages.Count (selected => albumId == "" || selected.AlbumId == albumId);
+			}
+		}
+
+		/// <summary>
+		/// Unselects the images of an album ("" = of all albums).
+		/// </summary>
+		public void Clean (string albumId)
+		{
+			lock (m_lock)
+			{
+				m_selectedImages.RemoveAll (selected => albumId == "" || selected.AlbumId == albumId);
+			}
+		}
+
+		/// <summary>
+		/// The full-size sources of the selected images (local paths or urls), null when none is selected.
+		/// </summary>
+		public string[] GetSelectedImageList ()
+		{
+			lock (m_lock)
+			{
+				if (m_selectedImages.Count == 0)
+				{
+					return null;
+				}
+				return m_selectedImages.Select (selected => selected.Source).ToArray ();
+			}
+		}
+	}
+}
