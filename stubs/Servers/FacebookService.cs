@@ -1,0 +1,15 @@
+// Stand-in for the Facebook service (written by its issue).
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+
+namespace Servers
+{
+    public class FacebookService
+    {
+        public Task Handle(HttpContext context)
+        {
+            context.Response.StatusCode = 404;
+            return Task.CompletedTask;
+        }
+    }
+}
