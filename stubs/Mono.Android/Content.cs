@@ -122,8 +122,6 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { m_extras[name] = value; return this; }
         public Intent PutExtra(string name, bool value) { m_extras[name] = value; return this; }
         public Intent PutExtra(string name, int value) { m_extras[name] = value; return this; }
-        public Intent PutExtra(string name, long value) { m_extras[name] = value; return this; }
-        public Intent PutExtra(string name, double value) { m_extras[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable value) { m_extras[name] = value; return this; }
 
         public Intent PutExtras(Intent source)
