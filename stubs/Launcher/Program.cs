@@ -53,6 +53,8 @@ namespace Launcher
                     case "back":
                         Host.Run(() => { if (Host.ShownDialog != null) Host.ShownDialog.CancelByBack(); else Host.Back(); });
                         return null;
+                    case "marker":
+                        return OnUi(() => Android.Gms.Maps.SupportMapFragment.PressShownMarker(int.Parse(words[1])));
                     case "dialog":
                         return OnUi(() => Host.ShownDialog == null ? "no dialog" : Host.ShownDialog.Press(string.Join(" ", words.Skip(1))) ? null : "no button " + words[1]);
                     case "press":

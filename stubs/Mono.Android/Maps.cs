@@ -64,13 +64,40 @@ namespace Android.Locations
     {
         internal static readonly LocationManager Instance = new LocationManager();
 
-        public string GetBestProvider(Criteria criteria, bool enabledOnly) { return null; }
+        private const string c_provider = "gps";
+        private readonly List<ILocationListener> m_listeners = new List<ILocationListener>();
 
-        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener) { }
+        /// <summary>The phone's location from its description file ("location": latitude, longitude), or null.</summary>
+        private static Location DeviceLocation()
+        {
+            var location = Host.DeviceValue("location");
+            if (location.ValueKind != System.Text.Json.JsonValueKind.Object) return null;
+            return new Location
+            {
+                Latitude = location.GetProperty("latitude").GetDouble(),
+                Longitude = location.GetProperty("longitude").GetDouble(),
+                Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
+            };
+        }
 
-        public void RemoveUpdates(ILocationListener listener) { }
+        public string GetBestProvider(Criteria criteria, bool enabledOnly) { return DeviceLocation() != null ? c_provider : null; }
 
-        public Location GetLastKnownLocation(string provider) { return null; }
+        /// <summary>Registers the listener and reports the location to it on the UI thread, as a fix arrives.</summary>
+        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
+        {
+            lock (m_listeners) if (!m_listeners.Contains(listener)) m_listeners.Add(listener);
+            Host.Post(() =>
+            {
+                Location location = DeviceLocation();
+                bool registered;
+                lock (m_listeners) registered = m_listeners.Contains(listener);
+                if (registered && location != null) listener.OnLocationChanged(location);
+            });
+        }
+
+        public void RemoveUpdates(ILocationListener listener) { lock (m_listeners) m_listeners.Remove(listener); }
+
+        public Location GetLastKnownLocation(string provider) { return provider == c_provider ? DeviceLocation() : null; }
     }
 }
 
@@ -148,9 +175,13 @@ namespace Android.Gms.Maps.Model
 
         public LatLng Position { get { return m_options.m_position; } }
 
-        public void Remove() { m_map.m_markers.Remove(this); }
+        public void Remove()
+        {
+            m_map.m_markers.Remove(this);
+            if (m_map.m_infoWindow == this) m_map.m_infoWindow = null;
+        }
 
-        public void ShowInfoWindow() { }
+        public void ShowInfoWindow() { m_map.m_infoWindow = this; }
     }
 }
 
@@ -195,6 +226,8 @@ namespace Android.Gms.Maps
 
         internal readonly List<Marker> m_markers = new List<Marker>();
         internal LatLngBounds m_region = new LatLngBounds(new LatLng(0, 0), new LatLng(0, 0));
+        internal Marker m_infoWindow;
+        private IOnMarkerClickListener m_markerClickListener;
 
         public interface IOnMarkerClickListener
         {
@@ -205,7 +238,7 @@ namespace Android.Gms.Maps
 
         public Projection Projection { get { return new Projection(m_region); } }
 
-        public void SetOnMarkerClickListener(IOnMarkerClickListener listener) { }
+        public void SetOnMarkerClickListener(IOnMarkerClickListener listener) { m_markerClickListener = listener; }
 
         public Marker AddMarker(MarkerOptions options)
         {
@@ -214,18 +247,84 @@ namespace Android.Gms.Maps
             return marker;
         }
 
-        public void MoveCamera(CameraUpdate update) { }
+        /// <summary>Bounds: shows them; a new centre: moves the visible region there, keeping its span.</summary>
+        public void MoveCamera(CameraUpdate update)
+        {
+            if (update.m_bounds != null)
+            {
+                m_region = update.m_bounds;
+                return;
+            }
+            double halfLatitude = (m_region.Northeast.Latitude - m_region.Southwest.Latitude) / 2;
+            double halfLongitude = (m_region.Northeast.Longitude - m_region.Southwest.Longitude) / 2;
+            m_region = new LatLngBounds(
+                new LatLng(update.m_center.Latitude - halfLatitude, update.m_center.Longitude - halfLongitude),
+                new LatLng(update.m_center.Latitude + halfLatitude, update.m_center.Longitude + halfLongitude));
+        }
 
         public void AnimateCamera(CameraUpdate update) { MoveCamera(update); }
+
+        /// <summary>A touch on marker N: the marker-click listener, else the marker's info window.</summary>
+        internal void PressMarker(int index)
+        {
+            Marker marker = m_markers[index];
+            if (m_markerClickListener == null || !m_markerClickListener.OnMarkerClick(marker)) marker.ShowInfoWindow();
+        }
     }
 
     public class SupportMapFragment : Android.Support.V4.App.Fragment
     {
         public static SupportMapFragment NewInstance(GoogleMapOptions options) { return new SupportMapFragment(); }
 
-        public GoogleMap Map { get; private set; }
+        /// <summary>The map, there once the fragment is in its container.</summary>
+        public GoogleMap Map { get; internal set; }
 
-        internal void Describe(int depth, StringBuilder text) { }
+        private static string Point(LatLng position)
+        {
+            return position.Latitude.ToString("0.00000", System.Globalization.CultureInfo.InvariantCulture) + ","
+                + position.Longitude.ToString("0.00000", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Prints the camera (centre and bounds) and each marker, with its info window when shown.</summary>
+        internal void Describe(int depth, StringBuilder text)
+        {
+            if (Map == null) return;
+            string indent = new string(' ', depth * 2);
+            LatLngBounds region = Map.m_region;
+            var centre = new LatLng((region.Southwest.Latitude + region.Northeast.Latitude) / 2, (region.Southwest.Longitude + region.Northeast.Longitude) / 2);
+            text.AppendLine(indent + "map: centre " + Point(centre) + ", bounds " + Point(region.Southwest) + " to " + Point(region.Northeast));
+            for (int i = 0; i < Map.m_markers.Count; i++)
+            {
+                MarkerOptions marker = Map.m_markers[i].m_options;
+                text.AppendLine(indent + "  marker " + i + ": \"" + marker.m_title + "\" \"" + marker.m_snippet + "\" at " + Point(marker.m_position));
+                if (Map.m_infoWindow == Map.m_markers[i])
+                    text.AppendLine(indent + "    info window: \"" + marker.m_title + "\" \"" + marker.m_snippet + "\"");
+            }
+        }
+
+        /// <summary>Presses marker N of the map shown on the activity on top; returns what went wrong, or null.</summary>
+        public static string PressShownMarker(int index)
+        {
+            var activity = Host.CurrentActivity;
+            SupportMapFragment fragment = activity == null ? null : Find(activity.m_contentView);
+            if (fragment == null || fragment.Map == null) return "no map";
+            if (index < 0 || index >= fragment.Map.m_markers.Count) return "no marker " + index;
+            fragment.Map.PressMarker(index);
+            return null;
+        }
+
+        private static SupportMapFragment Find(Android.Views.View view)
+        {
+            if (view == null || view.Visibility != Android.Views.ViewStates.Visible) return null;
+            if (view.m_fragmentMap != null) return view.m_fragmentMap;
+            var group = view as Android.Views.ViewGroup;
+            for (int i = 0; group != null && i < group.ChildCount; i++)
+            {
+                var found = Find(group.GetChildAt(i));
+                if (found != null) return found;
+            }
+            return null;
+        }
     }
 }
 
@@ -248,7 +347,12 @@ namespace Android.Support.V4.App
             m_operations.Add(() =>
             {
                 var container = m_activity.FindViewById(containerViewId);
-                if (container != null && fragment is Gms.Maps.SupportMapFragment) container.m_fragmentMap = (Gms.Maps.SupportMapFragment)fragment;
+                var map = fragment as Gms.Maps.SupportMapFragment;
+                if (container != null && map != null)
+                {
+                    container.m_fragmentMap = map;
+                    map.Map = new Gms.Maps.GoogleMap();
+                }
             });
             return this;
         }

@@ -66,7 +66,7 @@ namespace PhotoTransfer
                         string url = "http://www.kiosk-service.example/xml_geo2.php?token=" + token + "&lat=" + userLatitude + "&long=" + userLongitude +
                                         "&loc=" + ((int)type) + "&limit=3";
                         string result = ControllerNetConnection.Instance.QueryWeb(url, 20000);
-                        m_machines = WebServiceMapParser.GetMachineLocations(result);
+                        List<MachineLocation> m_machines = WebServiceMapParser.GetMachineLocations(result);
                         DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "In FindMachines: found " + m_machines.Count + " machines\r\n");
                         if (m_machines != null)
                         {
