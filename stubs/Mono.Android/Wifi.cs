@@ -184,14 +184,20 @@ namespace Android.Net.Wifi
             return true;
         }
 
-        /// <summary>Connects to a configured network: it comes when the network is in range and open, or its password is known.</summary>
+        /// <summary>
+        /// Connects to a configured network: it comes when the network is in range and the configuration's security
+        /// is the access point's (open for an open one, which has no WEP, WPA or RSN in its capabilities), secured ones
+        /// needing their password known.
+        /// </summary>
         public bool EnableNetwork(int netId, bool disableOthers)
         {
             WifiConfiguration config;
             lock (this) { config = m_configured.Find(c => c.NetworkId == netId); }
             if (config == null || !m_enabled) return false;
             bool open = config.AllowedKeyManagement.Get((int)KeyManagementType.None);
-            bool connects = m_inRange.Exists(r => "\"" + r.Ssid + "\"" == config.Ssid) && (open || m_withPassword.Contains(netId));
+            ScanResult accessPoint = m_inRange.Find(r => "\"" + r.Ssid + "\"" == config.Ssid);
+            bool openAccessPoint = accessPoint != null && !System.Text.RegularExpressions.Regex.IsMatch(accessPoint.Capabilities, "WEP|WPA|RSN");
+            bool connects = accessPoint != null && (open ? openAccessPoint : !openAccessPoint && m_withPassword.Contains(netId));
             Later(() =>
             {
                 Broadcast(SupplicantStateChangedAction, ExtraNewState, SupplicantState.Associating);
