@@ -98,10 +98,15 @@ namespace PhotoTransfer
 			}
 		}
 
-		// The next image whose thumbnail needs loading: a visible one first
+		// The next image whose thumbnail needs loading: a visible one first; none before the grid has told
+		// which thumbnails it shows (by then, the grid's adapter has registered for the events)
 		private StatedImage GetNextImageToLoad ()
 		{
 			StatedImage next = null;
+			if (m_lastVisibleThumbnail < m_firstVisibleThumbnail)
+			{
+				return null;
+			}
 			int count = m_thumbnailList.Count;
 			for (int i = 0; i < count; i++)
 			{
