@@ -8,10 +8,12 @@ namespace PhotoTransfer
 	/// <summary>
 	/// Keeps the images the user selected, whatever their source, with the album each belongs to.
 	/// An image is known by its local id, its Facebook id, or (Instagram) its full-size url, as StatedImage.Selected reads it.
+	/// The phone's first album, the camera roll (id "0"), shows every photo of the phone: its selected images are all the local ones.
 	/// </summary>
 	public class ControllerSelectedImages
 	{
 		private const string c_moduleName = "ControllerSelectedImages";
+		private const string c_cameraRollAlbumId = "0";
 		private int m_dbgCount = 0;
 
 		private static ControllerSelectedImages m_instance = null;
@@ -21,6 +23,7 @@ namespace PhotoTransfer
 			public string Key;
 			public string Source;
 			public string AlbumId;
+			public bool Local;
 		}
 
 		// selected images, in selection order
@@ -59,9 +62,12 @@ namespace PhotoTransfer
 			return image.FullSizeImageSource;
 		}
 
+		/// <summary>
+		/// Selects an image, in its own album when it knows it (selected in the camera roll, a photo still counts in its folder).
+		/// </summary>
 		public void SelectImage (StatedImage image, string albumId)
 		{
-			Add (GetKey (image), image.FullSizeImageSource, albumId);
+			Add (GetKey (image), image.FullSizeImageSource, image.AlbumId ?? albumId, image.ImageType == StatedImage.EImageType.Local);
 		}
 
 		public void UnselectImage (StatedImage image)
@@ -88,11 +94,16 @@ namespace PhotoTransfer
 
 		public void Add (string key, string source, string albumId)
 		{
+			Add (key, source, albumId, false);
+		}
+
+		private void Add (string key, string source, string albumId, bool local)
+		{
 			lock (m_lock)
 			{
 				if (key != null && !m_selectedImages.Any (selected => selected.Key == key))
 				{
-					m_selectedImages.Add (new SelectedImage { Key = key, Source = source, AlbumId = albumId });
+					m_selectedImages.Add (new SelectedImage { Key = key, Source = source, AlbumId = albumId, Local = local });
 				}
 			}
 			DebugTrace.Instance.Write (c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "Selected " + source + " in album " + albumId + "\r\n");
@@ -105,8 +116,13 @@ namespace PhotoTransfer
 		{
 			lock (m_lock)
 			{
-				return m_selectedImages.Count (selected => albumId == "" || selected.AlbumId == albumId);
+				return m_selectedImages.Count (selected => InAlbum (selected, albumId));
 			}
+		}
+
+		private static bool InAlbum (SelectedImage selected, string albumId)
+		{
+			return albumId == "" || selected.AlbumId == albumId || (albumId == c_cameraRollAlbumId && selected.Local);
 		}
 
 		/// <summary>
@@ -116,7 +132,7 @@ namespace PhotoTransfer
 		{
 			lock (m_lock)
 			{
-				m_selectedImages.RemoveAll (selected => albumId == "" || selected.AlbumId == albumId);
+				m_selectedImages.RemoveAll (selected => InAlbum (selected, albumId));
 			}
 		}
 
