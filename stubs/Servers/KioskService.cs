@@ -1,9 +1,11 @@
 // Stand-in for the kiosk's PhotoTransferManager web service, as HttpPhotosTransmitter calls it: one phone's session
-// at a time, each photo received saved into a folder (one subfolder per phone); it takes JPEG and PNG photos only.
+// at a time, each photo received saved into a folder (one subfolder per phone, photos numbered in the order received);
+// it takes JPEG and PNG photos only.
 using System;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 
 namespace Servers
 {
@@ -65,6 +67,8 @@ namespace Servers
                     await Answer(context, "boolean", true);
                     return;
                 case "/PhotoTransferManager/uploadphotowithextension":
+                    // a photo of any size (the web server would cut requests over 30 MB)
+                    context.Features.Get<IHttpMaxRequestBodySizeFeature>().MaxRequestBodySize = null;
                     var data = new MemoryStream();
                     await context.Request.Body.CopyToAsync(data);
                     string extension = ((string)context.Request.Query["fileExtension"] ?? "").ToLowerInvariant();
@@ -75,7 +79,8 @@ namespace Servers
                         {
                             string folder = Path.Combine(Folder, phone);
                             Directory.CreateDirectory(folder);
-                            saved = Path.Combine(folder, "photo" + (++m_received) + extension);
+                            m_received++;
+                            saved = Path.Combine(folder, "photo" + (Directory.GetFiles(folder).Length + 1) + extension);
                             File.WriteAllBytes(saved, data.ToArray());
                         }
                     }
