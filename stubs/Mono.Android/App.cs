@@ -234,8 +234,7 @@ namespace Android.App
 
     public enum ProgressDialogStyle
     {
-        Spinner = 0,
-        Horizontal = 1
+        Spinner = 0
     }
 
     public class ProgressDialog : AlertDialog

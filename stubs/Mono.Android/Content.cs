@@ -90,10 +90,6 @@ namespace Android.Content
     {
     }
 
-    public interface IDialogInterface
-    {
-    }
-
     public class DialogClickEventArgs : EventArgs
     {
     }
@@ -203,8 +199,6 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 

@@ -11,23 +11,16 @@ namespace Android.Locations
 {
     public enum Accuracy
     {
-        NoRequirement = 0,
-        Fine = 1,
-        Coarse = 2
+        NoRequirement = 0
     }
 
     public enum Power
     {
-        NoRequirement = 0,
-        Low = 1,
-        Medium = 2,
-        High = 3
+        NoRequirement = 0
     }
 
     public enum Availability
     {
-        OutOfService = 0,
-        TemporarilyUnavailable = 1,
         Available = 2
     }
 

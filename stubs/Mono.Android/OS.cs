@@ -86,9 +86,7 @@ namespace Android.Util
 {
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
-        Sp = 2
+        Dip = 1
     }
 }
 
@@ -96,7 +94,6 @@ namespace Android.Graphics
 {
     public enum TypefaceStyle
     {
-        Normal = 0,
         Bold = 1
     }
 

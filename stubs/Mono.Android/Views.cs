@@ -40,7 +40,6 @@ namespace Android.Views
 
         public class LongClickEventArgs : EventArgs
         {
-            public bool Handled { get; set; }
         }
 
         public View(Context context) { Context = context; }
@@ -106,7 +105,7 @@ namespace Android.Views
         public bool PerformLongClick()
         {
             if (LongClick == null) return false;
-            LongClick(this, new LongClickEventArgs { Handled = true });
+            LongClick(this, new LongClickEventArgs());
             return true;
         }
 
@@ -127,7 +126,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height) { }

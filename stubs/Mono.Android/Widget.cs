@@ -23,7 +23,6 @@ namespace Android.Widget
 {
     public enum ToastLength
     {
-        Short = 0,
         Long = 1
     }
 
@@ -53,9 +52,7 @@ namespace Android.Widget
     {
         public enum BufferType
         {
-            Normal = 0,
-            Spannable = 1,
-            Editable = 2
+            Normal = 0
         }
 
         public TextView(Context context) : base(context) { Text = ""; }

@@ -14,9 +14,7 @@ namespace Android.Net
 
         public class State : Java.Lang.Object
         {
-            public static readonly State Connecting = new State("CONNECTING");
             public static readonly State Connected = new State("CONNECTED");
-            public static readonly State Disconnected = new State("DISCONNECTED");
 
             private readonly string m_name;
 
