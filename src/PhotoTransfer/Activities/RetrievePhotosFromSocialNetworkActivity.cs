@@ -226,6 +226,7 @@ namespace PhotoTransfer
                     DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "In RetrieveImages, Exception " + ex.Message + "\r\n");
 
                     PrepareImageToSendList();
+                    break;
                 }
             }
 
