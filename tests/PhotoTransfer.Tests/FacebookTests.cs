@@ -22,23 +22,22 @@ namespace PhotoTransfer.Tests
 
         public FacebookTests(ServersFixture servers) { m_servers = servers; }
 
-        private static string Picture(string name)
+        internal static string Picture(string name)
         {
-            return Path.Combine(Path.GetDirectoryName(typeof(Servers.Program).Assembly.Location), "Pictures", name);
+            return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(typeof(Servers.Program).Assembly.Location), "Pictures", name)));
         }
 
-        private static string Bytes(string file) { return Convert.ToBase64String(File.ReadAllBytes(file)); }
-
         /// <summary>What the launcher printed, the kiosk's folder emptied first.</summary>
-        private string RunToKiosk(string commands, string device = null)
+        internal static string RunToKiosk(ServersFixture servers, string commands, string device = null)
         {
-            foreach (var folder in Directory.GetDirectories(m_servers.KioskFolder)) Directory.Delete(folder, true);
+            foreach (var folder in Directory.GetDirectories(servers.KioskFolder)) Directory.Delete(folder, true);
             return LauncherRun.Run(commands, device);
         }
 
-        private string[] KioskPhotos()
+        /// <summary>The photos the kiosk saved, in the order received.</summary>
+        internal static string[] KioskPhotos(ServersFixture servers)
         {
-            return Directory.GetFiles(m_servers.KioskFolder, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(Bytes).ToArray();
+            return Directory.GetFiles(servers.KioskFolder, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => Convert.ToBase64String(File.ReadAllBytes(f))).ToArray();
         }
 
         [Fact]
@@ -55,14 +54,14 @@ namespace PhotoTransfer.Tests
         [Fact]
         public void AlbumPhotosSelectedAreRetrievedThenSentToTheKiosk()
         {
-            var screens = LauncherRun.Screens(RunToKiosk(c_toFacebook + c_sendHolidays.Replace("row gridview 1 holder\n", "")));
+            var screens = LauncherRun.Screens(RunToKiosk(m_servers, c_toFacebook + c_sendHolidays.Replace("row gridview 1 holder\n", "")));
             Assert.Contains("[holder]: image bitmap 360x240", screens[5]);
             Assert.Contains("[holder]: image bitmap 400x300", screens[5]);
             Assert.Contains("sendButton: \"Send 2 photos\"", screens[8]);
             Assert.Contains("== EndTransmissionActivity", screens[12]);
             var received = Directory.GetFiles("/sdcard/DravezaData/PhotosReceivedFromSocialDefault").Select(Path.GetFileName).OrderBy(f => f);
             Assert.Equal(new[] { "SocialImage0.jpg", "SocialImage1.jpg" }, received);
-            Assert.Equal(new[] { Bytes(Picture("Holidays/dunes.jpg")), Bytes(Picture("Holidays/lake.jpg")) }, KioskPhotos());
+            Assert.Equal(new[] { Picture("Holidays/dunes.jpg"), Picture("Holidays/lake.jpg") }, KioskPhotos(m_servers));
         }
 
         [Fact]
@@ -95,16 +94,21 @@ namespace PhotoTransfer.Tests
             using (var graph = new GraphBetween((path, times) => path.EndsWith("/2004.png") && times > 1 ? "" : null))
             {
                 var device = LauncherRun.DeviceWith(("http://127.0.0.1:8090/facebook/graph", graph.Address + "/facebook/graph"));
-                RunToKiosk(c_toFacebook + c_sendHolidays, device);
-                Assert.Equal(new[] { Bytes(Picture("Holidays/dunes.jpg")) }, KioskPhotos());
+                RunToKiosk(m_servers, c_toFacebook + c_sendHolidays, device);
+                Assert.Equal(new[] { Picture("Holidays/dunes.jpg") }, KioskPhotos(m_servers));
             }
         }
 
         // ---- rules ------------------------------------------------------------------------------
 
-        private static string SignInAnswer()
+        internal static void UseThePhoneConfiguration()
         {
             ActivityConfigurationManager.ConfigurationFile = Path.Combine(LauncherRun.DeviceFolder, "sdcard", "MelveRel", "Configuration.xml");
+        }
+
+        private static string SignInAnswer()
+        {
+            UseThePhoneConfiguration();
             ControllerFacebook.Dispose();
             using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
                 return http.GetAsync("http://127.0.0.1:8090/facebook/dialog/oauth?client_id=test&redirect_uri=" + c_successUrl).Result.Headers.Location.OriginalString;
