@@ -55,9 +55,12 @@ namespace Android.Widget
             Normal = 0
         }
 
-        public TextView(Context context) : base(context) { Text = ""; }
+        private string m_text = "";
 
-        public string Text { get; set; }
+        public TextView(Context context) : base(context) { }
+
+        /// <summary>The text shown ("" for null, as Android shows it).</summary>
+        public string Text { get { return m_text; } set { m_text = value ?? ""; } }
 
         public Graphics.Typeface Typeface { get; set; }
 

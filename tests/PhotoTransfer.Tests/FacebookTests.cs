@@ -12,7 +12,7 @@ namespace PhotoTransfer.Tests
 {
     /// <summary>Facebook: sign-in in the web view, albums, an album's photos retrieved and sent; the token and Graph rules.</summary>
     [Collection("servers")]
-    public class FacebookTests
+    public class FacebookTests : IDisposable
     {
         private const string c_toFacebook = "wait 600\npress transfer_photos_button_relative\nrow SocialNetworkListView 0\nwait 1500\n";
         private const string c_sendHolidays = "row GridView 1\nwait 1000\nrow gridview 0 holder\nrow gridview 1 holder\nrow gridview 2 holder\n"
@@ -21,6 +21,14 @@ namespace PhotoTransfer.Tests
         private readonly ServersFixture m_servers;
 
         public FacebookTests(ServersFixture servers) { m_servers = servers; }
+
+        /// <summary>Drops the photos retrieved on the phone, so other tests see only the phone's own.</summary>
+        public void Dispose() { DropRetrievedPhotos(); }
+
+        internal static void DropRetrievedPhotos()
+        {
+            if (Directory.Exists("/sdcard/DravezaData")) Directory.Delete("/sdcard/DravezaData", true);
+        }
 
         internal static string Picture(string name)
         {
@@ -82,7 +90,7 @@ namespace PhotoTransfer.Tests
         {
             var screens = LauncherRun.Screens(LauncherRun.Run(c_toFacebook + "back\nrow SocialNetworkListView 0 logoutIcon\nrow SocialNetworkListView 0\nwait 1500\n"));
             string trace = File.ReadAllText("/sdcard/MelveRel/debug.txt");
-            Assert.Equal(2, trace.Split("to FacebookLogin (WebviewActivity)").Length - 1);
+            Assert.Equal(2, trace.Split("to FacebookLogin\r\n").Length - 1);
             Assert.Equal(2, trace.Split("Set ControllerFacebook.FacebookAccessToken").Length - 1);
             Assert.Contains("name: \"Holidays\"", screens[8]);
         }

@@ -7,12 +7,14 @@ namespace PhotoTransfer.Tests
 {
     /// <summary>Instagram: sign-in in the web view, the user's photos retrieved and sent, log out; the redirect and token exchange rules.</summary>
     [Collection("servers")]
-    public class InstagramTests
+    public class InstagramTests : System.IDisposable
     {
         private const string c_toInstagram = "wait 600\npress transfer_photos_button_relative\nrow SocialNetworkListView 1\nwait 1500\n";
         private readonly ServersFixture m_servers;
 
         public InstagramTests(ServersFixture servers) { m_servers = servers; }
+
+        public void Dispose() { FacebookTests.DropRetrievedPhotos(); }
 
         [Fact]
         public void SignInShowsThePhotosUnderTheBannerAndTheSelectedOnesAreSent()
