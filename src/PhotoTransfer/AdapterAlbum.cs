@@ -172,10 +172,6 @@ namespace PhotoTransfer
 								album.DestinationImageView.SetImageBitmap(album.CoverPhoto);
 							});
 						}
-						
-						if(m_NbReceivedCovers == m_CoversToDownload.Count) {
-							m_CoversToDownload = null;
-						}
 					} catch (Exception e) {
 						CommonTools.DebugTrace.Instance.Write (c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.ERROR, "In ContinueWith of album cover downloading task, Exception: " + e.Message + "\r\n");
 					}
