@@ -29,7 +29,7 @@ namespace PhotoTransfer
             CoverPhoto = coverPhoto;
         }
 
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (CoverPhoto != null)
             {
@@ -37,6 +37,7 @@ namespace PhotoTransfer
             }
             CoverPhoto = null;
             DestinationImageView = null;
+            base.Dispose(disposing);
         }
     }
 }

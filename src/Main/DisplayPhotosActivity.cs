@@ -332,6 +332,12 @@ namespace PhotoTransfer
 
         private void SelectAllButtonClick(object sender, System.EventArgs e)
         {
+            // No album shown yet (still loading) or any more (logged out): nothing to select
+            if(m_photoAdapter == null)
+            {
+                return;
+            }
+
             if(m_showingSelectAll)
             {
                 m_photoAdapter.SelectAllPhotos(true);

@@ -73,6 +73,7 @@ namespace PhotoTransfer
 					}					
 				} while (cursor.MoveToNext ());				
 			}
+			cursor.Close ();
 		}
 		
 		public AdapterAlbum (Activity ownerActivity, string socialNetworkAccountName,
@@ -133,7 +134,7 @@ namespace PhotoTransfer
 			
 			// Start parallel cover image downloads
 			m_CoversToDownload = albums;
-			m_NbRequestedCovers = 0;
+			m_NbRequestedCovers = Math.Min(m_CoversToDownload.Count, c_nbParallelImagesRequests);
 			m_NbReceivedCovers = 0;
 			for (int imageIdx = 0; imageIdx < Math.Min(m_CoversToDownload.Count, c_nbParallelImagesRequests); imageIdx++) {				
 				Task task = BuildAlbumCoverDownloadingTask (m_CoversToDownload.ElementAt(imageIdx).Value);
@@ -146,7 +147,6 @@ namespace PhotoTransfer
 			Task task = new Task (() => {
 				CommonTools.DebugTrace.Instance.Write (c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.INFO, "In album cover download task, Call DownloadBitmapFromWeb for albumIdx " + album.Id + " with coverPhotoUrl = " 
 				                                       + album.CoverPhotoSource + "\r\n");
-				m_NbRequestedCovers++;				
 				album.CoverPhoto = BitmapUtils.DownloadBitmapFromWeb (album.CoverPhotoSource, null);
 				
 				if (album.CoverPhoto == null) {
@@ -157,19 +157,21 @@ namespace PhotoTransfer
 			if (task != null) {
 				task.ContinueWith(Result => {
 					try {
-						m_NbReceivedCovers++;
+						Interlocked.Increment (ref m_NbReceivedCovers);
 						CommonTools.DebugTrace.Instance.Write (c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.INFO, "In album cover download task, ContinueWith m_NbReceivedCovers = " + m_NbReceivedCovers + " m_NbRequestedCovers = " + m_NbRequestedCovers + "\r\n");
 						
 						// Continue sequence of downloads
-						if (!m_canceltokenSource.Token.IsCancellationRequested && m_NbRequestedCovers < m_CoversToDownload.Count) {
-							Task task2 = BuildAlbumCoverDownloadingTask (m_CoversToDownload.ElementAt(m_NbRequestedCovers).Value);
+						int nextCover = Interlocked.Increment (ref m_NbRequestedCovers) - 1;
+						if (!m_canceltokenSource.Token.IsCancellationRequested && nextCover < m_CoversToDownload.Count) {
+							Task task2 = BuildAlbumCoverDownloadingTask (m_CoversToDownload.ElementAt(nextCover).Value);
 							task2.Start ();
 						}
 						
 						// Display result of current task
 						if(OwnerActivity != null && album.DestinationImageView != null) {
 							OwnerActivity.RunOnUiThread(() => {
-								album.DestinationImageView.SetImageBitmap(album.CoverPhoto);
+								if (album.DestinationImageView.Tag == album)
+									album.DestinationImageView.SetImageBitmap(album.CoverPhoto);
 							});
 						}
 					} catch (Exception e) {
@@ -234,6 +236,7 @@ namespace PhotoTransfer
 			var arrowView = convertView.FindViewById<ImageView>(Resource.Id.photoArrow);
 			
 			Album album = m_albumList.ElementAt (position).Value;
+			coverView.Tag = album;
 
 			// album cover
 			if (album != null) {

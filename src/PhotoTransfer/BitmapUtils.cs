@@ -95,7 +95,7 @@ namespace PhotoTransfer
 			try
 			{
 				bitmap = BitmapFactory.DecodeFile (path, options);					
-			} catch (OutOfMemoryException e)
+			} catch (Java.Lang.OutOfMemoryError e)
 			{
 				CommonTools.DebugTrace.Instance.Write (c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.ERROR, "In DoInBackground, Exception:" + e.Message + "\r\n");
 				System.GC.Collect ();
@@ -109,7 +109,7 @@ namespace PhotoTransfer
 		{
 			if(destinationAlbum != null) {
 				destinationAlbum.CoverPhoto = (Bitmap)result;
-				if (destinationAlbum.DestinationImageView != null) {
+				if (destinationAlbum.DestinationImageView != null && destinationAlbum.DestinationImageView.Tag == destinationAlbum) {
 					destinationAlbum.DestinationImageView.SetImageBitmap ((Bitmap)result);
 				}
 			}

@@ -99,6 +99,7 @@ namespace PhotoTransfer
                 response.Close();
                 response.Dispose();
                 webRequest.Abort();
+                m_nbRetries = 5;
 				if(destinationImageView != null)
 				{
 					destinationImageView.SetImageBitmap(currentBitMap);

@@ -17,7 +17,12 @@ namespace Java.Lang
             m_value = value;
         }
 
-        public virtual void Dispose()
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -47,6 +52,11 @@ namespace Java.Lang
     public class RuntimeException : Exception
     {
         public RuntimeException(string message) : base(message) { }
+    }
+
+    /// <summary>An error of the Java runtime (no Java.Lang.Exception), as the bitmap decoder throws when memory runs out.</summary>
+    public class OutOfMemoryError : System.Exception
+    {
     }
 
     public class Thread : Object

@@ -36,7 +36,7 @@ namespace Servers
             if (path == "/instagram/oauth/access_token" && request.Method == "POST")
             {
                 var form = await request.ReadFormAsync();
-                string issued, token = PictureFolder.NewSecret();
+                string issued, token = m_pictures.UserId + "." + PictureFolder.NewSecret(); // the user's id, then a secret
                 bool granted;
                 lock (m_codes) granted = m_codes.Remove((string)form["code"] ?? "", out issued) && issued == form["client_id"] + " " + form["redirect_uri"] && form["client_secret"] != "";
                 if (!granted)

@@ -30,13 +30,14 @@ namespace PhotoTransfer.Tests
         }
 
         [Fact]
-        public void LogOutButtonOnTheGridSignsOut()
+        public void LogOutButtonOnTheGridSignsOutAndLeavesNothingToSelect()
         {
-            var screens = LauncherRun.Screens(LauncherRun.Run(c_toInstagram + "press plusOrLogoutButton\nback\n"));
+            var screens = LauncherRun.Screens(LauncherRun.Run(c_toInstagram + "press plusOrLogoutButton\npress selectAllButton\nback\n"));
             Assert.Contains("gridview: 5 rows", screens[4]);
             Assert.Contains("gridview: 0 rows", screens[5]);
-            Assert.Contains("== SelectSourceActivity", screens[6]);
-            Assert.DoesNotContain("user:", screens[6]);
+            Assert.StartsWith("== DisplayPhotosActivity", screens[6]);
+            Assert.Contains("== SelectSourceActivity", screens[7]);
+            Assert.DoesNotContain("user:", screens[7]);
         }
 
         // ---- rules ------------------------------------------------------------------------------

@@ -98,6 +98,18 @@ namespace PhotoTransfer.Tests
         }
 
         [Fact]
+        public void AnAlbumDisposedDirectlyOrAsIDisposableDropsItsCover()
+        {
+            string path = Path.Combine(LauncherRun.DeviceFolder, "sdcard", "DCIM", "Camera", "IMG_0001.png");
+            var direct = new Album("Camera", "1", path, Android.Graphics.BitmapFactory.DecodeFile(path));
+            var disposable = new Album("Camera", "1", path, Android.Graphics.BitmapFactory.DecodeFile(path));
+            direct.Dispose();
+            using (disposable) { }
+            Assert.Null(direct.CoverPhoto);
+            Assert.Null(disposable.CoverPhoto);
+        }
+
+        [Fact]
         public void APhotoWithoutItsThumbnailCannotBeToggled()
         {
             string device = LauncherRun.DeviceWith();

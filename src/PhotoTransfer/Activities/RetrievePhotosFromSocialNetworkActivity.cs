@@ -140,9 +140,8 @@ namespace PhotoTransfer
 
                 try
                 {
-                    // Find extension
-                    int iExtensionBeginIndex = imagePath.LastIndexOf('.');
-                    string extension = imagePath.Substring(iExtensionBeginIndex);
+                    // Find extension (of the address's path: neither its host nor its query)
+                    string extension = System.IO.Path.GetExtension(new System.Uri(imagePath).AbsolutePath);
                     if (extension.IndexOf("?") > -1)
                         extension = extension.Substring(0, extension.IndexOf("?"));
 
@@ -187,6 +186,11 @@ namespace PhotoTransfer
                                     }
                                 );
                             }));
+                        }
+                        else
+                        {
+                            // the image is missing or partial: stop here as for any other failure
+                            throw;
                         }
                     }
 

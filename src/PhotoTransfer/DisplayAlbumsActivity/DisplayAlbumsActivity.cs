@@ -145,7 +145,7 @@ namespace PhotoTransfer
 			{
 				// clean memory
 				System.GC.Collect ();
-				base.OnBackButtonClick (m_sender, m_eventArgs);
+				base.OnBackButtonClick (sender, e);
 			}
 		}
 

@@ -66,6 +66,7 @@ namespace PhotoTransfer
 		void OnInstagramUserImagesUrlRequestFinished (List<StatedImage> images)
 		{
 			ControllerInstagram.Instance.OnUserImagesUrlRequestFinished -= OnInstagramUserImagesUrlRequestFinished;
+			ControllerInstagram.Instance.OnUserImagesUrlRequestFailed -= OnInstagramUserImagesUrlRequestFailed;
 
 			if (!m_backRequested)
 			{
@@ -82,6 +83,7 @@ namespace PhotoTransfer
 			CommonTools.DebugTrace.Instance.Write (GetType ().Name, 0, CommonTools.DebugTrace.DebugLevel.INFO, 
 				"OnInstagramUserImagesUrlRequestFailed called with error = " + error + " and statusCode + " + statusCode + "\r\n");
 			ControllerInstagram.Instance.OnUserImagesUrlRequestFailed -= OnInstagramUserImagesUrlRequestFailed;
+			ControllerInstagram.Instance.OnUserImagesUrlRequestFinished -= OnInstagramUserImagesUrlRequestFinished;
 		}
 	}
 }

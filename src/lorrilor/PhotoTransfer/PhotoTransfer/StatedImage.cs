@@ -124,9 +124,9 @@ namespace PhotoTransfer
 			{
 				lock (thumbnailLock)
 				{
+					m_thumb = value;
 					if (value != null)
 					{
-						m_thumb = value;
 						ThumbnailState = EThumbnailState.ThumbnailLoaded;
 					}
 					else if (ImageLocalId != -1 || m_imageThumbnailUrl != null)

@@ -237,10 +237,9 @@ namespace PhotoTransfer
             }
 
             // Make things
+            ThumbnailManager.Instance.ClearList();
             if (imageCursor.MoveToFirst())
             {
-                ThumbnailManager.Instance.ClearList();
-
                 // Scanning all the images to create new entries in the Thumbnails list.
                 do
                 {
@@ -251,6 +250,7 @@ namespace PhotoTransfer
 
                 } while (imageCursor.MoveToNext());
             }
+            imageCursor.Close();
         }
 
         public int GetNbSelectedImagesInThisAlbum()
