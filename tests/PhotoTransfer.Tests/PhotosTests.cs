@@ -131,6 +131,26 @@ namespace PhotoTransfer.Tests
             Assert.Contains("m_ServerIP = 127.0.0.2", trace);
             Assert.Contains("TransferFinishedStatus: \"The transfer failed. Please try again.\"", screens.Last());
         }
+
+        [Fact]
+        public void ATransferCancelledThroughTheTransmitterEndsAndTheNextOneCompletes()
+        {
+            HttpPhotosTransmitter.Dispose();
+            var transmitter = HttpPhotosTransmitter.Instance;
+            var ended = new System.Collections.Concurrent.BlockingCollection<string>();
+            transmitter.OnStartPhotoTransferEvent += (index, count, photo) => { if (photo == "a.png") HttpPhotosTransmitter.Instance.CancelTransfer(); };
+            transmitter.OnTransferCancelledEvent += () => ended.Add("cancelled");
+            transmitter.OnAllPhotoTransferredEvent += (success, message) => ended.Add("all");
+            string first, second;
+            transmitter.PhotoList = new[] { "a.png", "b.png" };
+            transmitter.TransferPhotos("127.0.0.1", "phone", 1);
+            Assert.True(ended.TryTake(out first, 5000));
+            transmitter.PhotoList = new[] { "c.png" };
+            transmitter.TransferPhotos("127.0.0.1", "phone", 1);
+            Assert.True(ended.TryTake(out second, 5000));
+            Assert.Equal(new[] { "cancelled", "all" }, new[] { first, second });
+            HttpPhotosTransmitter.Dispose();
+        }
     }
 
     /// <summary>Sending the selected photos to the kiosk (stubs/Servers).</summary>
@@ -286,6 +306,16 @@ namespace PhotoTransfer.Tests
                 foreach (byte b in part) crc = table[(crc ^ b) & 0xFF] ^ (crc >> 8);
             System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(bytes, ~crc);
             png.Write(bytes);
+        }
+
+        [Fact]
+        public void ASecondSendingGoesOnceToTheEndScreen()
+        {
+            string send = "row GridView 1\nwait 300\nrow gridview 0 holder\npress sendButtonLayout\nwait 1500\n";
+            var screens = LauncherRun.Screens(LauncherRun.Run(PhotosTests.c_toAlbums + send + "back\n" + PhotosTests.c_toAlbums.Substring(9) + send,
+                LauncherRun.DeviceWith(("\"AlwaysAskUserToSelectKioskWifiAccessPoint\" value=\"yes\"", "\"AlwaysAskUserToSelectKioskWifiAccessPoint\" value=\"no\""))));
+            Assert.Contains("TransferFinishedStatus: \"Your photos were sent to the kiosk.\"", screens.Last());
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(PhotosTests.c_trace), "by Next/default to EndTransmission").Count);
         }
     }
 }

@@ -56,7 +56,8 @@ namespace PhotoTransfer
         {
             get
             {
-                m_instance = new HttpPhotosTransmitter();
+                if (m_instance == null)
+                    m_instance = new HttpPhotosTransmitter();
                 return m_instance;
             }
         }
@@ -236,6 +237,10 @@ namespace PhotoTransfer
 
         public void TransferPhotos(string address, string phoneId, int nbTransferRetries)
         {
+            // A transfer cancelled before leaves its token cancelled: this transfer gets a new one
+            if (m_cancellationTokenSource.IsCancellationRequested)
+                m_cancellationTokenSource = new CancellationTokenSource();
+
             CancellationToken ct = m_cancellationTokenSource.Token;
             ct.Register(() =>
             {
@@ -395,8 +400,15 @@ namespace PhotoTransfer
                     };
                     myTimer.Start();
                    
-                    m_requestStream.Write(rawData, 0, rawData.Length);
-                    myTimer.Stop();
+                    try
+                    {
+                        m_requestStream.Write(rawData, 0, rawData.Length);
+                    }
+                    finally
+                    {
+                        myTimer.Stop();
+                        myTimer.Dispose();
+                    }
 
                     m_requestStream.Close();
                     m_requestStream.Dispose();

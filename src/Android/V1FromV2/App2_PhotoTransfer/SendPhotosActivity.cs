@@ -290,7 +290,8 @@ namespace PhotoTransfer
                 }
                 catch (System.Exception e)
                 {
-                    CommonTools.DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.INFO, "IN OnCreate(), Exception: " + e.Message + "\r\n");
+                    CommonTools.DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.ERROR, "IN OnCreate(), Exception: " + e.Message + "\r\n");
+                    OnAllPhotoTransferredHandler(false, e.Message);
                 }
             }
             else
@@ -314,6 +315,15 @@ namespace PhotoTransfer
 
         protected override void OnDestroy()
         {
+            // The transmitter is kept from one transfer to the next: a destroyed activity no longer listens to it
+            if (m_HttpTransfer != null)
+            {
+                m_HttpTransfer.OnStartPhotoTransferEvent -= new OnStartPhotoTransferHandler(OnStartPhotoTransferHandler);
+                m_HttpTransfer.OnPhotoTransferredEvent -= new OnPhotoTransferredHandler(OnPhotoTransferredHandler);
+                m_HttpTransfer.OnAllPhotoTransferredEvent -= new OnAllPhotoTransferredHandler(OnAllPhotoTransferredHandler);
+                m_HttpTransfer.OnTransferCancelRequestedEvent -= new OnTransferCancelRequestedHandler(OnTransferCancelRequestedHandler);
+                m_HttpTransfer.OnTransferCancelledEvent -= new OnTransferCancelledHandler(OnTransferCancelledHandler);
+            }
 
             base.OnDestroy();
         }
