@@ -155,10 +155,10 @@ namespace Android.Net.Wifi
 
         public IList<WifiConfiguration> ConfiguredNetworks { get { lock (this) { return new List<WifiConfiguration>(m_configured); } } }
 
-        /// <summary>The connection (the SSID without quotes, as the app reads it), or null.</summary>
+        /// <summary>The connection (the SSID in quotes, as Android gives a UTF-8 one), or null.</summary>
         public WifiInfo ConnectionInfo
         {
-            get { lock (this) { return m_connected == null ? null : new WifiInfo { SSID = m_connected.Ssid.Trim('"'), NetworkId = m_connected.NetworkId }; } }
+            get { lock (this) { return m_connected == null ? null : new WifiInfo { SSID = m_connected.Ssid, NetworkId = m_connected.NetworkId }; } }
         }
 
         public int AddNetwork(WifiConfiguration config)

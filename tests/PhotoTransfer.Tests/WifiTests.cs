@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.Net.Wifi;
 using Android.Runtime;
@@ -53,10 +54,14 @@ namespace PhotoTransfer.Tests
         [Fact]
         public void WebListShowsAllNetworksAndBackGoesBackFailed()
         {
-            var screens = LauncherRun.Screens(LauncherRun.Run(c_toWebWifi + "back\n"));
+            // a WEP access point too, which the app configures when it first sees it
+            string phone = PhoneWith("\"inRange\": [", "\"inRange\": [ { \"ssid\": \"Old-Wep\", \"capabilities\": \"[WEP][ESS]\" },");
+            var screens = LauncherRun.Screens(LauncherRun.Run(c_toWebWifi + "back\n", phone));
             Assert.Contains("== ChangeWifiToWebAccessPointActivity", screens[4]);
-            Assert.Contains("ListWebAccessPoint: 3 rows", screens[4]);
-            Assert.Contains("textViewAccessPointName: \"Home-Network\"", screens[4]);
+            Assert.Contains("ListWebAccessPoint: 4 rows", screens[4]);
+            Assert.Contains("textViewAccessPointName: \"Old-Wep\"", screens[4]);
+            Assert.Matches("textViewAccessPointName: \"Home-Network\"\n *imageViewAccessPointSelected: image android_small_ok", screens[4]);
+            Assert.Single(Regex.Matches(screens[4], "imageViewAccessPointSelected"));
             Assert.Contains("== SelectMachineToFindActivity", screens[5]);
         }
 
@@ -172,7 +177,7 @@ namespace PhotoTransfer.Tests
 
             list = Scan(false);
             Assert.Equal(new[] { "Kiosk-PhotoTransfer", "Cafe-Open", "Home-Network" }, list.Select(a => a.Name));
-            Assert.Equal(m_wifi.m_WifiManager.ConnectionInfo.SSID, list.Single(a => a.Selected).Name);
+            Assert.Equal(m_wifi.m_WifiManager.ConnectionInfo.SSID, "\"" + list.Single(a => a.Selected).Name + "\"");
         }
 
         [Fact]
@@ -185,7 +190,7 @@ namespace PhotoTransfer.Tests
             Assert.Equal(ControllerWifi.EConnectToReturnFlag.Ok, m_wifi.ConnectTo("Cafe-Open", cafe.NetworkId, true));
             Assert.Equal(ControllerWifi.EConnectToReturnFlag.Retry, m_wifi.ConnectTo("Cafe-Open", cafe.NetworkId, true));
             for (int i = 0; i < 100 && now == null; i++) Thread.Sleep(50);
-            Assert.Equal(before, previous.Name);
+            Assert.Equal(before, "\"" + previous.Name + "\"");
             Assert.Equal("Cafe-Open", now.Name);
             Assert.Equal(ControllerWifi.EActionResquested.None, m_wifi.ActionRequested);
             Assert.Equal(-1, m_wifi.CurrentConnectionRequestNetworkId);

@@ -173,13 +173,14 @@ namespace PhotoTransfer
             }
             TextView name = convertView.FindViewById<TextView>(Resource.Id.textViewAccessPointName);
             name.Typeface = m_accessPointNameFont;
-            convertView.FindViewById<ImageView>(Resource.Id.imageViewAccessPointSelected);
+            ImageView selected = convertView.FindViewById<ImageView>(Resource.Id.imageViewAccessPointSelected);
 
             if (m_wifiAccessPointList != null)
             {
                 WifiAccessPoint accessPoint = m_wifiAccessPointList.ElementAt(position);
 
                 name.Text = accessPoint.Name;
+                selected.SetImageResource(accessPoint.Selected ? Resource.Drawable.android_small_ok : 0);
             }
             return convertView;
         }

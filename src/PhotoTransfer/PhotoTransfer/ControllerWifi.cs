@@ -70,7 +70,7 @@ namespace PhotoTransfer
             WifiInfo wifiInfo = m_WifiManager.ConnectionInfo;
             if (wifiInfo != null)
             {
-                m_currentAccessPoint = new WifiAccessPoint(wifiInfo.SSID, wifiInfo.NetworkId, true);
+                m_currentAccessPoint = new WifiAccessPoint(wifiInfo.SSID.Trim('"'), wifiInfo.NetworkId, true);
             }
 
             m_wifiReceiver = new WifiReceiver(this);

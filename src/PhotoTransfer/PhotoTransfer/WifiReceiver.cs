@@ -85,6 +85,10 @@ namespace PhotoTransfer
             {
                 return (Android.Net.Wifi.KeyManagementType.WpaEap);
             }
+            if (configuredAccessPoint.ToString().Contains("KeyMgmt: IEEE8021X"))   // As a detected WEP access point is configured here
+            {
+                return (Android.Net.Wifi.KeyManagementType.Ieee8021x);
+            }
             return (Android.Net.Wifi.KeyManagementType.None);
         }
 
@@ -154,7 +158,7 @@ namespace PhotoTransfer
                                 if (m_availableAccessPointsDictionary.ContainsKey(availableAccessPointsList[detectedAccessPointCounter].Ssid)) {
                                     CommonTools.DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.ERROR, "In OnReceive, ssid " + availableAccessPointsList[detectedAccessPointCounter].Ssid + " already added to dictionary.\r\n");
                                 }
-                                if (wifiInfo == null || wifiInfo.SSID != availableAccessPointsList[detectedAccessPointCounter].Ssid) {
+                                if (wifiInfo == null || wifiInfo.SSID != detectedAccessPointSSid) {
                                     m_availableAccessPointsDictionary[availableAccessPointsList[detectedAccessPointCounter].Ssid] =
                                         new WifiAccessPoint(availableAccessPointsList[detectedAccessPointCounter].Ssid,
                                                             allConfiguredAccessPointsList[foundConfiguredAccessPointCounter].NetworkId,
@@ -191,7 +195,7 @@ namespace PhotoTransfer
                         if (wifiInfo != null)
                         {
                             CommonTools.DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.INFO, "Connected to " + wifiInfo.SSID + "\r\n");
-                            m_newWifiAccessPoint = new WifiAccessPoint(wifiInfo.SSID, wifiInfo.NetworkId, true);
+                            m_newWifiAccessPoint = new WifiAccessPoint(wifiInfo.SSID.Trim('"'), wifiInfo.NetworkId, true);
                         }
                     }
                     else if (state == Android.Net.Wifi.SupplicantState.Inactive)
