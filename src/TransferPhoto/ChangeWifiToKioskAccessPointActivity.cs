@@ -136,6 +136,11 @@ namespace PhotoTransfer
 
         protected override void OnDestroy()
         {
+            if (m_connectionTimeout != null)
+            {
+                m_connectionTimeout.Stop();
+                m_connectionTimeout.Dispose();
+            }
             m_listview.Adapter = null;
             mAdapter.Dispose();
 

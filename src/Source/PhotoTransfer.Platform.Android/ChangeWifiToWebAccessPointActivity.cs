@@ -108,7 +108,8 @@ namespace PhotoTransfer
 
 		public override void OnBackButtonClick(object sender, System.EventArgs e)
 		{
-			ConditionEventArgs cea = new ConditionEventArgs("default", "");
+			// keep the args given (the selected album of OnConnectedToAccessPoint)
+			ConditionEventArgs cea = e as ConditionEventArgs ?? new ConditionEventArgs("default", "");
 
 			if (this.m_connectionDone)
 			{
