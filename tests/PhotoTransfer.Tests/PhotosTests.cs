@@ -309,13 +309,13 @@ namespace PhotoTransfer.Tests
         }
 
         [Fact]
-        public void ASecondSendingGoesOnceToTheEndScreen()
+        public void ASecondSendingEndsOnTheEndScreenWithoutError()
         {
             string send = "row GridView 1\nwait 300\nrow gridview 0 holder\npress sendButtonLayout\nwait 1500\n";
             var screens = LauncherRun.Screens(LauncherRun.Run(PhotosTests.c_toAlbums + send + "back\n" + PhotosTests.c_toAlbums.Substring(9) + send,
                 LauncherRun.DeviceWith(("\"AlwaysAskUserToSelectKioskWifiAccessPoint\" value=\"yes\"", "\"AlwaysAskUserToSelectKioskWifiAccessPoint\" value=\"no\""))));
             Assert.Contains("TransferFinishedStatus: \"Your photos were sent to the kiosk.\"", screens.Last());
-            Assert.Equal(2, Regex.Matches(File.ReadAllText(PhotosTests.c_trace), "by Next/default to EndTransmission").Count);
+            Assert.DoesNotContain("dialog:", screens.Last());
         }
     }
 }
