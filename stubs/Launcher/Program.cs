@@ -63,7 +63,7 @@ namespace Launcher
                         {
                             var view = Host.FindShown(words[1]);
                             if (view == null) return "no view " + words[1];
-                            bool done = words[0] == "press" ? view.PerformClick() : view.PerformLongClick();
+                            bool done = Host.Touch(() => words[0] == "press" ? view.PerformClick() : view.PerformLongClick());
                             return done ? null : words[1] + " does nothing";
                         });
                     case "row":
@@ -72,10 +72,10 @@ namespace Launcher
                             var list = Host.FindShown(words[1]) as Android.Widget.AdapterView;
                             int position = int.Parse(words[2]);
                             if (list == null) return "no list " + words[1];
-                            if (words.Length < 4) return list.PerformItemClick(position) ? null : "no row " + position;
+                            if (words.Length < 4) return Host.Touch(() => list.PerformItemClick(position)) ? null : "no row " + position;
                             var row = list.GetChildAt(position);
                             var child = row == null ? null : Host.FindShown(words[3], row);
-                            return child != null && child.PerformClick() ? null : "nothing to press at " + words[3] + " of row " + position;
+                            return child != null && Host.Touch(child.PerformClick) ? null : "nothing to press at " + words[3] + " of row " + position;
                         });
                     case "spinner":
                         return OnUi(() =>

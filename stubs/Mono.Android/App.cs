@@ -90,6 +90,9 @@ namespace Android.App
 
         public virtual bool OnTouchEvent(MotionEvent e) { return false; }
 
+        /// <summary>Every touch on the activity: the touched view gets it, OnTouchEvent only when no view consumes it.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent ev) { return (ev.m_touchedView != null && ev.m_touchedView()) || OnTouchEvent(ev); }
+
         public void Finish()
         {
             if (m_finished) return;

@@ -269,6 +269,14 @@ namespace Android.Runtime
             return null;
         }
 
+        /// <summary>A touch on a view of the activity on top, delivered through Activity.DispatchTouchEvent as Android does;
+        /// touchedView is what the view does with it. True when the view or the activity consumed it.</summary>
+        public static bool Touch(Func<bool> touchedView)
+        {
+            var activity = CurrentActivity;
+            return activity != null && activity.DispatchTouchEvent(new Android.Views.MotionEvent { m_touchedView = touchedView });
+        }
+
         /// <summary>The shown dialog on top, or null.</summary>
         public static Dialog ShownDialog { get { return Dialogs.LastOrDefault(d => d.IsShowing); } }
 

@@ -17,6 +17,8 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
+        /// <summary>What the touched view does with the touch (click, long click, a row's pick): true when it consumes it.</summary>
+        internal Func<bool> m_touchedView;
     }
 
     public class Window : Java.Lang.Object

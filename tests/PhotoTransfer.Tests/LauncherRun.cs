@@ -47,7 +47,7 @@ namespace PhotoTransfer.Tests
             return ("\n" + output).Split("\n> ").Select(s => s.Substring(s.IndexOf('\n') + 1)).ToArray();
         }
 
-        /// <summary>A copy of the stand-in phone whose configuration file has these replacements.</summary>
+        /// <summary>A copy of the stand-in phone whose configuration file and robot file (the app's, laid beside it) have these replacements.</summary>
         public static string DeviceWith(params (string from, string to)[] replacements)
         {
             string folder = Path.Combine(Path.GetTempPath(), "phototransfer-device-" + Guid.NewGuid().ToString("N"));
@@ -57,14 +57,15 @@ namespace PhotoTransfer.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
-            string configuration = Path.Combine(folder, "sdcard", "MelveRel", "Configuration.xml");
-            string text = File.ReadAllText(configuration);
+            string melveRel = Path.Combine(folder, "sdcard", "MelveRel");
+            File.Copy(Path.Combine(RepoRoot, "src", "Assets", "Robot.xml"), Path.Combine(melveRel, "Robot.xml"));
+            var files = new[] { "Configuration.xml", "Robot.xml" }.Select(name => Path.Combine(melveRel, name)).ToList();
             foreach (var (from, to) in replacements)
             {
-                Assert.Contains(from, text);
-                text = text.Replace(from, to);
+                string file = files.Find(f => File.ReadAllText(f).Contains(from));
+                Assert.True(file != null, from);
+                File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
             }
-            File.WriteAllText(configuration, text);
             return folder;
         }
 
