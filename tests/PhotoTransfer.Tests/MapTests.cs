@@ -2,9 +2,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace PhotoTransfer.Tests
@@ -104,6 +108,33 @@ namespace PhotoTransfer.Tests
                 ("\"ManageNetworkSwitchInternaly\" value=\"yes\"", "\"ManageNetworkSwitchInternaly\" value=\"no\""))));
             Assert.Contains("== FindMachineActivity", screens[4]);
             Assert.Contains("dialog: No Internet connection.", screens[4]);
+        }
+
+        [Fact]
+        public void MapLeftWhileTheWebCheckRunsTakesNoLocation()
+        {
+            // a locator that answers after 1.5 s, and a map screen left after 0.5 s without a touch
+            var locator = new TcpListener(IPAddress.Loopback, 8090);
+            locator.Start();
+            Task.Run(() =>
+            {
+                using (var client = locator.AcceptTcpClient())
+                {
+                    client.GetStream().Read(new byte[4096]);
+                    Thread.Sleep(1500);
+                    client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+                }
+            });
+            const string screen = "<Screen id=\"FindMachine\" activity=\"FindMachineActivity\" timeout=\"";
+            var screens = LauncherRun.Screens(LauncherRun.Run(
+                "wait 600\npress search_machine_button_relative\npress SearchCabineLayout\nwait 2500\n",
+                LauncherRun.DeviceWith((screen + "0\">", screen + "500\"><Transition id=\"InactivityTimeout\">"
+                    + "<Condition id=\"default\" value=\"\" next=\"SelectMachine\" /></Transition>"))));
+            locator.Stop();
+            Assert.Contains("== SelectMachineToFindActivity", screens[4]);
+            string trace = File.ReadAllText("/sdcard/MelveRel/debug.txt");
+            Assert.Contains("We can access to the Web", trace);
+            Assert.DoesNotContain("In OnLocationChanged", trace);
         }
     }
 

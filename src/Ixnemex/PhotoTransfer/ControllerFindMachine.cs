@@ -27,16 +27,13 @@ namespace PhotoTransfer
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://www.kiosk-service.example/generateToken.php");
             req.Timeout = 20000;
-            WebResponse wresp = req.GetResponse();
-            Stream stream = wresp.GetResponseStream();
-            StreamReader sr = new StreamReader(stream);
-            string s = sr.ReadToEnd();
-            sr.Close();
-            sr.Dispose();
-            stream.Close();
-            stream.Dispose();
-            wresp.Close();
-            wresp.Dispose();
+            string s;
+            using (WebResponse wresp = req.GetResponse())
+            using (Stream stream = wresp.GetResponseStream())
+            using (StreamReader sr = new StreamReader(stream))
+            {
+                s = sr.ReadToEnd();
+            }
             req.Abort();
             return GetValueBetweenTags(s, "token"); 
         }
@@ -67,7 +64,7 @@ namespace PhotoTransfer
                                         "&loc=" + ((int)type) + "&limit=3";
                         string result = ControllerNetConnection.Instance.QueryWeb(url, 20000);
                         List<MachineLocation> m_machines = WebServiceMapParser.GetMachineLocations(result);
-                        DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "In FindMachines: found " + m_machines.Count + " machines\r\n");
+                        DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "In FindMachines: found " + (m_machines != null ? m_machines.Count : 0) + " machines\r\n");
                         if (m_machines != null)
                         {
                             foreach (MachineLocation machineLocation in m_machines)

@@ -25,6 +25,7 @@ namespace PhotoTransfer
         private int m_dbgCount = 0;
         private bool m_moveMapOnNextLocatisationEvent = true;
         private bool m_searchOnNextLocatisationEvent = true;
+        private bool m_isPaused = false;
 
         private Location m_userLocation = null;
         private int m_mapWidth = 0;
@@ -236,7 +237,12 @@ namespace PhotoTransfer
                                     CommonTools.DebugTrace.Instance.Write(
                                         c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.ERROR,
                                         "RequestLocationUpdates with " + m_locationProvider + "\r\n");
-                                    m_locMgr.RequestLocationUpdates(m_locationProvider, 2000, 0, this);
+
+                                    // When paused meanwhile, OnResume requests them
+                                    if (!m_isPaused)
+                                    {
+                                        m_locMgr.RequestLocationUpdates(m_locationProvider, 2000, 0, this);
+                                    }
                                 }
                             }
                             else
@@ -294,6 +300,13 @@ namespace PhotoTransfer
 
         private void OnSearchButtonClick(object sender, EventArgs e)
         {
+            // The map may not be obtained yet (no location received since its fragment was added)
+            ConfigureGoogleMap();
+            if (m_map == null)
+            {
+                return;
+            }
+
             // find the visible map region and calculate the center
             LatLngBounds bounds = m_map.Projection.VisibleRegion.LatLngBounds;
             double latitude = (bounds.Southwest.Latitude + bounds.Northeast.Latitude) / 2;
@@ -352,6 +365,7 @@ namespace PhotoTransfer
         protected override void OnPause()
         {
             base.OnPause();
+            m_isPaused = true;
 
             if (m_locMgr != null)
             {
@@ -362,6 +376,7 @@ namespace PhotoTransfer
         protected override void OnResume()
         {
             base.OnResume();
+            m_isPaused = false;
 
             if ((m_locMgr != null) && (m_locationProvider != null))
             {
