@@ -216,14 +216,14 @@ namespace CommonTools
 			//Must be overriden in the derived class to release specific resources.
 		}
 
-		public override bool OnTouchEvent(MotionEvent e)
+		public override bool DispatchTouchEvent(MotionEvent e)
 		{
 			if (m_inactivityTimer != null)
 			{
 				m_inactivityTimer.Stop();
 				m_inactivityTimer.Start();
 			}
-			return base.OnTouchEvent(e);
+			return base.DispatchTouchEvent(e);
 		}
 
 		protected void UnbindDrawables(View view)
@@ -512,7 +512,7 @@ namespace CommonTools
             {
                 if (m_waitDialog != null)
                 {
-                    m_waitDialog.Hide();
+                    m_waitDialog.Dismiss();
                 }
             }
             catch (System.Exception ex)

@@ -62,6 +62,10 @@ namespace Android.Views
 
         public int Right { get { return 0; } }
 
+        public int Width { get { return 0; } }
+
+        public int Height { get { return 0; } }
+
         public int Bottom { get { return 0; } }
 
         public View RootView

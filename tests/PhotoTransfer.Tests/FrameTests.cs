@@ -79,6 +79,23 @@ namespace PhotoTransfer.Tests
 
             LauncherRun.Run("wait 600\n");
             Assert.Contains("Starting application", File.ReadAllText("/sdcard/MelveRel/debug.txt"));
+
+            // a file that cannot be created: the traces go nowhere and the app goes on
+            var screens = LauncherRun.Screens(LauncherRun.Run("wait 600\nback\n", LauncherRun.DeviceWith(
+                ("value=\"/sdcard/MelveRel/debug.txt\"", "value=\"/sdcard/MelveRel/Configuration.xml/debug.txt\""))));
+            Assert.Contains("== the app has ended", screens[2]);
+        }
+
+        [Fact]
+        public void TouchesOnViewsPutOffTheInactivityTimeout()
+        {
+            const string screen = "<Screen id=\"SelectMachine\" activity=\"SelectMachineToFindActivity\" timeout=\"";
+            var screens = LauncherRun.Screens(LauncherRun.Run(
+                "wait 600\npress search_machine_button_relative\nwait 1000\nlong TopBanner\ndialog Ok\nwait 1000\nwait 1500\n",
+                LauncherRun.DeviceWith((screen + "0\">", screen + "2500\"><Transition id=\"InactivityTimeout\">"
+                    + "<Condition id=\"default\" value=\"\" next=\"SelectService\" /></Transition>"))));
+            Assert.Contains("== SelectMachineToFindActivity", screens[6]);
+            Assert.Contains("== SelectServiceActivity", screens[7]);
         }
     }
 }

@@ -106,7 +106,7 @@ namespace PhotoTransfer
 		//*************************************************************
 		private void SearchMachineButtonClick( object sender, EventArgs e )
 		{
-			ScaleAnimation anim = new ScaleAnimation( (float)1.0, (float)0.8, (float)1.0, (float)0.8, m_searchMachineButton.Right / 2, m_searchMachineButton.Bottom / 2 );
+			ScaleAnimation anim = new ScaleAnimation( (float)1.0, (float)0.8, (float)1.0, (float)0.8, m_searchMachineButton.Width / 2, m_searchMachineButton.Height / 2 );
 			anim.Duration = 300;
 			m_searchMachineButton.StartAnimation( anim );
 
@@ -124,7 +124,7 @@ namespace PhotoTransfer
 		//*************************************************************
 		private void TransferPhotosButtonClick( object sender, EventArgs e )
 		{
-			ScaleAnimation anim = new ScaleAnimation( (float)1.0, (float)0.8, (float)1.0, (float)0.8, m_transferPhotosButton.Right / 2, m_transferPhotosButton.Bottom / 2 );
+			ScaleAnimation anim = new ScaleAnimation( (float)1.0, (float)0.8, (float)1.0, (float)0.8, m_transferPhotosButton.Width / 2, m_transferPhotosButton.Height / 2 );
 			anim.Duration = 300;
 			m_transferPhotosButton.StartAnimation( anim );
 

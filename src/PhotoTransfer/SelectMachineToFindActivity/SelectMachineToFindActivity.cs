@@ -79,7 +79,7 @@ namespace PhotoTransfer
 
 		void searchCabineImageviewClick (object sender, EventArgs e)
 		{
-			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_searchCabineImageview.Right / 2), (m_searchCabineImageview.Bottom / 2));
+			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_searchCabineImageview.Width / 2), (m_searchCabineImageview.Height / 2));
 			animation.Duration = 300;
 			m_searchCabineImageview.StartAnimation (animation);
 			var condition = new CommonTools.ConditionEventArgs ("default", "");
@@ -89,7 +89,7 @@ namespace PhotoTransfer
 
 		void searchKioskCopierImageviewClick (object sender, EventArgs e)
 		{
-			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_searchKioskCopierImageview.Right / 2), (m_searchKioskCopierImageview.Bottom / 2));
+			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_searchKioskCopierImageview.Width / 2), (m_searchKioskCopierImageview.Height / 2));
 			animation.Duration = 300;
 			m_searchKioskCopierImageview.StartAnimation (animation);
 			var condition = new CommonTools.ConditionEventArgs ("default", "");
@@ -99,7 +99,7 @@ namespace PhotoTransfer
 
 		void searchAlbumMakerImageviewClick (object sender, EventArgs e)
 		{
-			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_searchAlbumMakerImageview.Right / 2), (m_searchAlbumMakerImageview.Bottom / 2));
+			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_searchAlbumMakerImageview.Width / 2), (m_searchAlbumMakerImageview.Height / 2));
 			animation.Duration = 300;
 			m_searchAlbumMakerImageview.StartAnimation (animation);
 			var condition = new CommonTools.ConditionEventArgs ("default", "");

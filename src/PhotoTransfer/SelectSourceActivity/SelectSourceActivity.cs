@@ -59,7 +59,7 @@ namespace PhotoTransfer
 
 		void LocalAlbumsClick (object sender, EventArgs e)
 		{
-			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_localAlbumsImageview.Right / 2), (m_localAlbumsImageview.Bottom / 2));
+			ScaleAnimation animation = new ScaleAnimation (1.0f, 0.8f, 1.0f, 0.8f, (m_localAlbumsImageview.Width / 2), (m_localAlbumsImageview.Height / 2));
 			animation.Duration = 300;
 			m_localAlbumsImageview.StartAnimation (animation);
 

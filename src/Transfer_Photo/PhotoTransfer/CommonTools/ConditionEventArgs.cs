@@ -35,7 +35,7 @@ namespace CommonTools
 
         /// <summary>
         /// Gets a extra data and removes it from list
-        /// Return false if list is empty
+        /// Return false if list is empty (an extra data with a null value is skipped)
         /// </summary>
         /// <returns><c>true</c>, if extra data was gotten, <c>false</c> otherwise.</returns>
         /// <param name="key">Key.</param>
@@ -46,7 +46,7 @@ namespace CommonTools
             {
                 Dictionary<string,object>.Enumerator iter = m_extraDatas.GetEnumerator ();
 
-                if (iter.MoveNext ())
+                while (iter.MoveNext ())
                 {
                     KeyValuePair<string, object> item = iter.Current;
 

@@ -144,8 +144,11 @@ namespace CommonTools
         {
             if (m_instance != null)
             {
-                m_instance.dbgStream.Flush ();
-                m_instance.dbgStream.Close ();
+                if (m_instance.dbgStream != null)
+                {
+                    m_instance.dbgStream.Flush ();
+                    m_instance.dbgStream.Close ();
+                }
 
                 m_instance = null;
             }
@@ -188,10 +191,13 @@ namespace CommonTools
 
             lock(dbgStreamLock)
             {
-                // write to output file
-                dbgStream.Write (wholeTrace);
+                // write to output file (none when it could not be opened)
+                if (dbgStream != null)
+                {
+                    dbgStream.Write (wholeTrace);
 
-                dbgStream.Flush ();
+                    dbgStream.Flush ();
+                }
             }
         }
 
