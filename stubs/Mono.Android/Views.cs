@@ -17,6 +17,8 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
+        /// <summary>What the touched view does with the touch (click, long click, a row's pick): true when it consumes it.</summary>
+        internal Func<bool> m_touchedView;
     }
 
     public class Window : Java.Lang.Object
@@ -59,6 +61,10 @@ namespace Android.Views
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
         public int Right { get { return 0; } }
+
+        public int Width { get { return 0; } }
+
+        public int Height { get { return 0; } }
 
         public int Bottom { get { return 0; } }
 
