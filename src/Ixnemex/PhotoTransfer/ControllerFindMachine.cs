@@ -27,13 +27,16 @@ namespace PhotoTransfer
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://www.kiosk-service.example/generateToken.php");
             req.Timeout = 20000;
-            string s;
-            using (WebResponse wresp = req.GetResponse())
-            using (Stream stream = wresp.GetResponseStream())
-            using (StreamReader sr = new StreamReader(stream))
-            {
-                s = sr.ReadToEnd();
-            }
+            WebResponse wresp = req.GetResponse();
+            Stream stream = wresp.GetResponseStream();
+            StreamReader sr = new StreamReader(stream);
+            string s = sr.ReadToEnd();
+            sr.Close();
+            sr.Dispose();
+            stream.Close();
+            stream.Dispose();
+            wresp.Close();
+            wresp.Dispose();
             req.Abort();
             return GetValueBetweenTags(s, "token"); 
         }
