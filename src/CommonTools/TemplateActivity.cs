@@ -368,7 +368,7 @@ namespace CommonTools
 			Intent i;
 			ConditionEventArgs args = null;
 
-			if (e != null && e.GetType() == System.Type.GetType("CommonTools.ConditionEventArgs"))
+			if (e != null && e.GetType() == typeof(ConditionEventArgs))
 			{
 				args = (ConditionEventArgs)e;
                 i = ScreenSequencer.Instance.GetFollowingActivity(navigateTo, args);

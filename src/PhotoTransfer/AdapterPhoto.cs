@@ -23,7 +23,7 @@ namespace PhotoTransfer
         public static event AlbumPhotosDownloadStarted OnAlbumPhotosDownloadStarted;
         public static event ReceivedFirstAlbumPhotos OnReceivedFirstAlbumPhotos;
         public static event AlbumPhotosDownloadEnded OnAlbumPhotosDownloadEnded;
-        private new string moduleName = "PhotoAdapter";
+        private string moduleName = "PhotoAdapter";
         DisplayPhotosActivity m_ownerActivity = null;
 
         private int dbgCount = 0;

@@ -169,11 +169,11 @@ namespace PhotoTransfer
 	    	{
 				if (width > height) 
 				{
-					inSampleSize = (int)System.Math.Round((double)((float)height / (float)reqHeight));
+					inSampleSize = (int)System.Math.Round((float)height / reqHeight);
 				} 
 				else 
 				{
-					inSampleSize = (int)System.Math.Round((double)((float)width / (float)reqWidth));
+					inSampleSize = (int)System.Math.Round((float)width / reqWidth);
 				}
 			}
 			else

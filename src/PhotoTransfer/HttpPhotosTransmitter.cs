@@ -72,7 +72,7 @@ namespace PhotoTransfer
                     m_instance.m_requestStream.Dispose();
                 }
                 if (m_instance.m_request != null)
-                    (m_instance.m_request as WebRequest).Abort();
+                    m_instance.m_request.Abort();
 
                 m_instance = null;
             }
@@ -287,7 +287,7 @@ namespace PhotoTransfer
                         while (!bTransferSuccessful && nbRetry > 0)
                         {
                             if (nbRetry < nbTransferRetries)
-                                DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.WARNING, string.Format("In TransferPhotos, Retry send photo {0}/{1} \r\n ", nbTransferRetries - nbRetry, nbTransferRetries)); ;
+                                DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.WARNING, string.Format("In TransferPhotos, Retry send photo {0}/{1} \r\n ", nbTransferRetries - nbRetry, nbTransferRetries));
 
                             bTransferSuccessful = TransferPhoto(address, phoneId, PhotoList[iPhoto], iPhoto);
                             DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, string.Format("TransferPhoto for photo {0}/{1} returned {2}\r\n", iPhoto, PhotoList.Length, bTransferSuccessful));

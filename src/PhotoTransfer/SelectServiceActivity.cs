@@ -106,7 +106,7 @@ namespace PhotoTransfer
 		//*************************************************************
 		private void SearchMachineButtonClick( object sender, EventArgs e )
 		{
-			ScaleAnimation anim = new ScaleAnimation( (float)1.0, (float)0.8, (float)1.0, (float)0.8, m_searchMachineButton.Width / 2, m_searchMachineButton.Height / 2 );
+			ScaleAnimation anim = new ScaleAnimation( 1.0f, 0.8f, 1.0f, 0.8f, m_searchMachineButton.Width / 2, m_searchMachineButton.Height / 2 );
 			anim.Duration = 300;
 			m_searchMachineButton.StartAnimation( anim );
 
@@ -124,7 +124,7 @@ namespace PhotoTransfer
 		//*************************************************************
 		private void TransferPhotosButtonClick( object sender, EventArgs e )
 		{
-			ScaleAnimation anim = new ScaleAnimation( (float)1.0, (float)0.8, (float)1.0, (float)0.8, m_transferPhotosButton.Width / 2, m_transferPhotosButton.Height / 2 );
+			ScaleAnimation anim = new ScaleAnimation( 1.0f, 0.8f, 1.0f, 0.8f, m_transferPhotosButton.Width / 2, m_transferPhotosButton.Height / 2 );
 			anim.Duration = 300;
 			m_transferPhotosButton.StartAnimation( anim );
 
