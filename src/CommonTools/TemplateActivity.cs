@@ -122,7 +122,7 @@ namespace CommonTools
 				ImageView iv = (ImageView)FindViewById(Application.Resources.GetIdentifier("imageView", "id", PackageName));
 				iv.SetImageResource(Application.Resources.GetIdentifier("splashscreen", "drawable", PackageName));
 
-				var task1 = new Task(() =>
+				var startupTask = new Task(() =>
                 {                        
                     ActivityConfigurationManager.ConfigurationFile = GetControllerInstallConfigInstance().GetConfigurationgFileFullName();
                     ScreenSequencer.ConfigurationFile = GetControllerInstallConfigInstance().GetRobotFileFullName();
@@ -130,7 +130,7 @@ namespace CommonTools
                     DebugTrace.Instance.Write(moduleName, dbgCount++, DebugTrace.DebugLevel.INFO, "Starting application\r\n");
                 });
 
-				task1.ContinueWith((result) =>
+				startupTask.ContinueWith((result) =>
 				{
 					int timeDisplayed = 1000; //displayed 1 second
 					try
@@ -150,7 +150,7 @@ namespace CommonTools
                     });
 				}, TaskContinuationOptions.OnlyOnRanToCompletion);
 
-				task1.Start();
+				startupTask.Start();
 			}
 			else
 			{
@@ -235,9 +235,9 @@ namespace CommonTools
 			if (view is ViewGroup && !(view is AdapterView))
 			{
 				int n = ((ViewGroup)view).ChildCount;
-				for (int ij = 0; ij < n; ij++)
+				for (int i = 0; i < n; i++)
 				{
-					UnbindDrawables(((ViewGroup)view).GetChildAt(ij));
+					UnbindDrawables(((ViewGroup)view).GetChildAt(i));
 				}
 				((ViewGroup)view).RemoveAllViews();
 			}

@@ -163,8 +163,8 @@ namespace PhotoTransfer
 						// Continue sequence of downloads
 						int nextCover = Interlocked.Increment (ref m_NbRequestedCovers) - 1;
 						if (!m_canceltokenSource.Token.IsCancellationRequested && nextCover < m_CoversToDownload.Count) {
-							Task task2 = BuildAlbumCoverDownloadingTask (m_CoversToDownload.ElementAt(nextCover).Value);
-							task2.Start ();
+							Task nextTask = BuildAlbumCoverDownloadingTask (m_CoversToDownload.ElementAt(nextCover).Value);
+							nextTask.Start ();
 						}
 						
 						// Display result of current task

@@ -66,18 +66,18 @@ namespace PhotoTransfer
                         string url = "http://www.kiosk-service.example/xml_geo2.php?token=" + token + "&lat=" + userLatitude + "&long=" + userLongitude +
                                         "&loc=" + ((int)type) + "&limit=3";
                         string result = ControllerNetConnection.Instance.QueryWeb(url, 20000);
-                        List<MachineLocation> m_machines = WebServiceMapParser.GetMachineLocations(result);
-                        DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "In FindMachines: found " + (m_machines != null ? m_machines.Count : 0) + " machines\r\n");
-                        if (m_machines != null)
+                        List<MachineLocation> machines = WebServiceMapParser.GetMachineLocations(result);
+                        DebugTrace.Instance.Write(c_moduleName, m_dbgCount++, DebugTrace.DebugLevel.INFO, "In FindMachines: found " + (machines != null ? machines.Count : 0) + " machines\r\n");
+                        if (machines != null)
                         {
-                            foreach (MachineLocation machineLocation in m_machines)
+                            foreach (MachineLocation machineLocation in machines)
                             {
                                 machineLocation.Type = type;
                             }
                         }
 
                         if (FoundMachineEvent != null)
-                            FoundMachineEvent(m_machines);
+                            FoundMachineEvent(machines);
 
                     }
                     catch (Exception ex)

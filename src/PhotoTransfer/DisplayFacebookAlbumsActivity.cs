@@ -59,14 +59,14 @@ namespace PhotoTransfer
 					CommonTools.DebugTrace.Instance.Write (GetType ().Name, 2, CommonTools.DebugTrace.DebugLevel.ERROR, "In OnAlbumsLoaded, ControllerFacebook.Instance.Albums == null\r\n");
 					return;
 				}
-				System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string> ();
+				System.Collections.Generic.List<string> nameList = new System.Collections.Generic.List<string> ();
 				System.Collections.Generic.List<string> idList = new System.Collections.Generic.List<string> ();
-				System.Collections.Generic.List<string> cameraRollUrl = new System.Collections.Generic.List<string> ();
+				System.Collections.Generic.List<string> coverUrlList = new System.Collections.Generic.List<string> ();
 				foreach (System.Collections.Generic.KeyValuePair<string, FacebookAlbum> album in ControllerFacebook.Instance.Albums)
 				{
-					list.Add (album.Value.Name);
+					nameList.Add (album.Value.Name);
 					idList.Add (album.Value.Id);
-					cameraRollUrl.Add (album.Value.CoverPhotoThumbnailUrl);
+					coverUrlList.Add (album.Value.CoverPhotoThumbnailUrl);
 				}
 
 				if (m_albumAdapter == null || m_albumAdapter.CurrentSocialNetworkAccount != ControllerFacebook.Instance.UserName)
@@ -75,7 +75,7 @@ namespace PhotoTransfer
 					{
 						m_albumAdapter.Dispose ();
 					}					
-					m_albumAdapter = new AdapterAlbum (this, ControllerFacebook.Instance.UserName, list, cameraRollUrl, idList);
+					m_albumAdapter = new AdapterAlbum (this, ControllerFacebook.Instance.UserName, nameList, coverUrlList, idList);
 				}
 
 				var grid = FindViewById<ListView> (Resource.Id.GridView);

@@ -135,12 +135,12 @@ namespace PhotoTransfer
                         HideWaitPopup();
 
                         // We must manage switch of wifi access point internaly when we need to find machine (scenario #6413)
-                        string enableCommandBoard = CommonTools.ActivityConfigurationManager.Instance.GetParameter(
+                        string manageNetworkSwitchInternaly = CommonTools.ActivityConfigurationManager.Instance.GetParameter(
                             "All", "ManageNetworkSwitchInternaly", "yes").ToLower();
 
                         if (t.Result == false)
                         {
-                            if (enableCommandBoard == "yes")
+                            if (manageNetworkSwitchInternaly == "yes")
                             {
                                 CommonTools.DebugTrace.Instance.Write(
                                     c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.ERROR,
@@ -272,9 +272,9 @@ namespace PhotoTransfer
         {
             if (m_markers != null)
             {
-                foreach (Marker M in m_markers)
+                foreach (Marker marker in m_markers)
                 {
-                    M.Dispose();
+                    marker.Dispose();
                 }
                 m_markers.Clear();
                 m_markers = null;
@@ -338,13 +338,13 @@ namespace PhotoTransfer
                         c_moduleName, m_dbgCount++, CommonTools.DebugTrace.DebugLevel.INFO,
                         "In OnFoundMachineEvent, found " + machines.Count + " machines\r\n");
 
-                    foreach (MachineLocation M in machines)
+                    foreach (MachineLocation machine in machines)
                     {
                         AddMachineMarker(
-                            M.Latitude, M.Longitude,
-                            M.Type,
-                            M.PlaceName,
-                            M.Address1 + " " + M.Address2 + " " + M.Address3 + " " + M.City);
+                            machine.Latitude, machine.Longitude,
+                            machine.Type,
+                            machine.PlaceName,
+                            machine.Address1 + " " + machine.Address2 + " " + machine.Address3 + " " + machine.City);
                     }
 
                     if (machines.Count != 0)
@@ -428,9 +428,9 @@ namespace PhotoTransfer
         {
             if (m_markers != null)
             {
-                foreach (Marker M in m_markers)
+                foreach (Marker marker in m_markers)
                 {
-                    M.Remove();
+                    marker.Remove();
                 }
                 m_markers.Clear();
             }
@@ -445,26 +445,26 @@ namespace PhotoTransfer
                 double minLongitude = 180;
                 double maxLongitude = -180;
 
-                foreach (Marker M in m_markers)
+                foreach (Marker marker in m_markers)
                 {
-                    if (M.Position.Latitude > maxLatitude)
+                    if (marker.Position.Latitude > maxLatitude)
                     {
-                        maxLatitude = M.Position.Latitude;
+                        maxLatitude = marker.Position.Latitude;
                     }
 
-                    if (M.Position.Latitude < minLatitude)
+                    if (marker.Position.Latitude < minLatitude)
                     {
-                        minLatitude = M.Position.Latitude;
+                        minLatitude = marker.Position.Latitude;
                     }
 
-                    if (M.Position.Longitude > maxLongitude)
+                    if (marker.Position.Longitude > maxLongitude)
                     {
-                        maxLongitude = M.Position.Longitude;
+                        maxLongitude = marker.Position.Longitude;
                     }
 
-                    if (M.Position.Longitude < minLongitude)
+                    if (marker.Position.Longitude < minLongitude)
                     {
-                        minLongitude = M.Position.Longitude;
+                        minLongitude = marker.Position.Longitude;
                     }
                 }
 

@@ -56,9 +56,9 @@ namespace PhotoTransfer
 			m_transferPhotosButton = FindViewById<ImageView>( Resource.Id.transfer_button_icon );
 			m_transferPhotosButton.SetImageResource( Resource.Drawable.icon_transfer_photos );
 		
-			TextView text0 = FindViewById<TextView>( Resource.Id.transfer_photos_box_text );
-			text0.Text = Resources.GetText( Resource.String.select_service_screen_transfer_photos_text );
-			SetTextViewFont( text0 );
+			TextView transferPhotosText = FindViewById<TextView>( Resource.Id.transfer_photos_box_text );
+			transferPhotosText.Text = Resources.GetText( Resource.String.select_service_screen_transfer_photos_text );
+			SetTextViewFont( transferPhotosText );
 
 			LinearLayout searchMachineButtonLayout = FindViewById<LinearLayout>( Resource.Id.search_machine_button_relative );
 			searchMachineButtonLayout.Click += SearchMachineButtonClick;
@@ -66,9 +66,9 @@ namespace PhotoTransfer
 			m_searchMachineButton = FindViewById<ImageView>( Resource.Id.search_machine_button_icon );
 			m_searchMachineButton.SetImageResource( Resource.Drawable.icon_search_machine );
 
-			TextView text1 = FindViewById<TextView>( Resource.Id.search_machine_text );
-			text1.Text = Resources.GetText( Resource.String.select_service_screen_search_machine_text );
-			SetTextViewFont( text1 );
+			TextView searchMachineText = FindViewById<TextView>( Resource.Id.search_machine_text );
+			searchMachineText.Text = Resources.GetText( Resource.String.select_service_screen_search_machine_text );
+			SetTextViewFont( searchMachineText );
 
 			LinearLayout layout = FindViewById<LinearLayout>( Resource.Id.HSV_FOR_IMPLEMENTATION_test_layout_sv );
 			if (layout != null)
