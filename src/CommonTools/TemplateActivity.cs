@@ -438,8 +438,7 @@ namespace CommonTools
         /// <param name="e">Event arguments.</param>
         public void OnHomeButtonClick(System.Object sender, EventArgs e)
         {
-            Intent i = null;
-            i = ScreenSequencer.Instance.GetFollowingActivity("Cancel");
+            Intent i = ScreenSequencer.Instance.GetFollowingActivity("Cancel");
 
             if (i == null)
             {

@@ -39,10 +39,8 @@ namespace PhotoTransfer
 		// remark, we could also try to relog (authentify) user if app authorization is needed
 		public void OnWebBrowserNeeded (string url)
 		{
-			CommonTools.ConditionEventArgs condition = null;
-
 			// afficher le web browser sur la page demandée par le serveur
-			condition = new CommonTools.ConditionEventArgs ("NeedWebViewToLogin", "");
+			CommonTools.ConditionEventArgs condition = new CommonTools.ConditionEventArgs ("NeedWebViewToLogin", "");
 			condition.AddExtraData ("Url", url);
 
 			// aller a la page webview

@@ -412,10 +412,8 @@ namespace PhotoTransfer
             */ 
         private void OnWebBrowserNeeded(string url)
         {
-            ConditionEventArgs args = null;
-
             // Launch an activity that will load the url in a WebView to make the authentification
-            args = new ConditionEventArgs("NeedWebViewToLogin", "");
+            ConditionEventArgs args = new ConditionEventArgs("NeedWebViewToLogin", "");
             args.AddExtraData("Url", url);
 
             OnNextButtonClick(this, args);

@@ -365,8 +365,7 @@ namespace PhotoTransfer
                 m_HttpTransfer.Disconnect(m_ServerIP);
                 m_ConnectedToServer = false;
             }
-            CommonTools.ConditionEventArgs eventArgs = null;
-            eventArgs = new CommonTools.ConditionEventArgs("default", "");
+            CommonTools.ConditionEventArgs eventArgs = new CommonTools.ConditionEventArgs("default", "");
             eventArgs.AddExtraData("TransferSucceeded", success);
             OnNextButtonClick(this, eventArgs);
         }
@@ -374,8 +373,7 @@ namespace PhotoTransfer
         private void OnConnectedToAccessPoint(WifiAccessPoint previousAccessPoint, WifiAccessPoint newAccessPoint)
         {
             ControllerNetConnection.Instance.SetCurrentNetworkName(newAccessPoint.Name, ControllerNetConnection.CurrentNetworkType.Wifi);
-            CommonTools.ConditionEventArgs eventArgs = null;
-            eventArgs = new CommonTools.ConditionEventArgs("default", "");
+            CommonTools.ConditionEventArgs eventArgs = new CommonTools.ConditionEventArgs("default", "");
             eventArgs.AddExtraData("TransferSucceeded", m_transferSuccess);
             OnNextButtonClick(this, eventArgs);
         }
@@ -420,8 +418,7 @@ namespace PhotoTransfer
                 base.OnNextButtonClick(sender, e);
                 return;
             }
-            CommonTools.ConditionEventArgs eventArgs = null;
-            eventArgs = new CommonTools.ConditionEventArgs("default", "");
+            CommonTools.ConditionEventArgs eventArgs = new CommonTools.ConditionEventArgs("default", "");
             eventArgs.AddExtraData("TransferSucceeded", m_transferSuccess);
             base.OnNextButtonClick(this, eventArgs);
         }
