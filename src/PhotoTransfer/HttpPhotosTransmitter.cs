@@ -379,9 +379,9 @@ namespace PhotoTransfer
 
                     // Add a guard timer in case it blocks in write (e.g., server side sends a message that a failure occured and next retry
                     // can be sent but web client does not exit from Write call: a wait of 120s seems sufficiently long for the most heavy image and slow link)
-                    System.Timers.Timer myTimer = new System.Timers.Timer(120000);
-                    myTimer.AutoReset = false;
-                    myTimer.Elapsed += (sender, e) =>
+                    System.Timers.Timer guardTimer = new System.Timers.Timer(120000);
+                    guardTimer.AutoReset = false;
+                    guardTimer.Elapsed += (sender, e) =>
                     {
                         if (m_requestStream != null)
                         {
@@ -398,7 +398,7 @@ namespace PhotoTransfer
                             m_atLeastOneTransferHasFailed = true;
                         }
                     };
-                    myTimer.Start();
+                    guardTimer.Start();
                    
                     try
                     {
@@ -406,8 +406,8 @@ namespace PhotoTransfer
                     }
                     finally
                     {
-                        myTimer.Stop();
-                        myTimer.Dispose();
+                        guardTimer.Stop();
+                        guardTimer.Dispose();
                     }
 
                     m_requestStream.Close();
